@@ -4,6 +4,10 @@ using Xunit;
 
 namespace Tests
 {
+    /// <summary>
+    /// The Log class of 002, 003 and 004: "time | project | function | [TYPE] message" lines, on
+    /// disk before Close, appended by a second Log, none for a null Log.
+    /// </summary>
     public class LogTests : IDisposable
     {
         private readonly string path = Path.Combine(Path.GetTempPath(), "log-" + Guid.NewGuid().ToString("N") + ".log");
@@ -33,40 +37,51 @@ namespace Tests
             Assert.Equal(tagAndMessage, parts[3]);
         }
 
-        [Fact]
-        public void ePowerButtonNB_Log_WritesFlushedLinesAppendsAndIgnoresNull()
+        /// <param name="open">a new Log on path</param>
+        /// <param name="writeWarning">LogWrite(log, LogType.Warning, function, message)</param>
+        /// <param name="writeError">LogWrite(log, LogType.Error, function, message)</param>
+        private void CheckLog<T>(string project, Func<T> open, Action<T, string, string> writeWarning, Action<T, string, string> writeError, Action<T> close) where T : class
         {
-            var log = new ePowerButton_NB.Log(path, "ePowerButtonNB");
-            ePowerButton_NB.Log.LogWrite(log, ePowerButton_NB.LogType.Warning, "Start", "low battery");
-            AssertLine(Assert.Single(ReadLines()), "ePowerButtonNB", "Start", "[WARNING] low battery");
-            log.Close();
+            T log = open();
+            writeWarning(log, "Start", "low battery");
+            AssertLine(Assert.Single(ReadLines()), project, "Start", "[WARNING] low battery");
+            close(log);
 
-            var second = new ePowerButton_NB.Log(path, "ePowerButtonNB");
-            ePowerButton_NB.Log.LogWrite(second, ePowerButton_NB.LogType.Error, "Stop", "failed");
-            ePowerButton_NB.Log.LogWrite(null, ePowerButton_NB.LogType.Info, "Stop", "not written");
-            second.Close();
+            T second = open();
+            writeError(second, "Stop", "failed");
+            writeWarning(null, "Stop", "not written");
+            close(second);
 
             string[] lines = ReadLines();
             Assert.Equal(2, lines.Length);
-            AssertLine(lines[1], "ePowerButtonNB", "Stop", "[ERROR] failed");
+            AssertLine(lines[1], project, "Stop", "[ERROR] failed");
         }
 
         [Fact]
-        public void ePowerButton_Log_WritesFlushedLinesAppendsAndIgnoresNull()
+        public void ePowerButtonNB_Log()
         {
-            var log = new ePowerButton.Log(path, "ePowerButton");
-            ePowerButton.Log.LogWrite(log, ePowerButton.LogType.Info, "MainWindow", "Initialize: OK");
-            AssertLine(Assert.Single(ReadLines()), "ePowerButton", "MainWindow", "[INFO] Initialize: OK");
-            log.Close();
+            CheckLog("ePowerButtonNB", () => new ePowerButton_NB.Log(path, "ePowerButtonNB"),
+                (log, function, message) => ePowerButton_NB.Log.LogWrite(log, ePowerButton_NB.LogType.Warning, function, message),
+                (log, function, message) => ePowerButton_NB.Log.LogWrite(log, ePowerButton_NB.LogType.Error, function, message),
+                log => log.Close());
+        }
 
-            var second = new ePowerButton.Log(path, "ePowerButton");
-            ePowerButton.Log.LogWrite(second, ePowerButton.LogType.Warning, "Window_Closed", "shutdown");
-            ePowerButton.Log.LogWrite(null, ePowerButton.LogType.Info, "Window_Closed", "not written");
-            second.Close();
+        [Fact]
+        public void ePowerButton_Log()
+        {
+            CheckLog("ePowerButton", () => new ePowerButton.Log(path, "ePowerButton"),
+                (log, function, message) => ePowerButton.Log.LogWrite(log, ePowerButton.LogType.Warning, function, message),
+                (log, function, message) => ePowerButton.Log.LogWrite(log, ePowerButton.LogType.Error, function, message),
+                log => log.Close());
+        }
 
-            string[] lines = ReadLines();
-            Assert.Equal(2, lines.Length);
-            AssertLine(lines[1], "ePowerButton", "Window_Closed", "[WARNING] shutdown");
+        [Fact]
+        public void belmeVan_Log()
+        {
+            CheckLog("belmeVan", () => new belmeVan.Log(path, "belmeVan"),
+                (log, function, message) => belmeVan.Log.LogWrite(log, belmeVan.LogType.Warning, function, message),
+                (log, function, message) => belmeVan.Log.LogWrite(log, belmeVan.LogType.Error, function, message),
+                log => log.Close());
         }
     }
 }

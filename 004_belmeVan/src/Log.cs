@@ -3,6 +3,13 @@ using System.IO;
 
 namespace belmeVan
 {
+    public enum LogType
+    {
+        Info,
+        Warning,
+        Error
+    }
+
     /// <summary>
     /// Appends to the log file through a writer opened in the constructor and held until Close.
     /// </summary>

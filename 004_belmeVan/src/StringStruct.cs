@@ -10,14 +10,10 @@ namespace belmeVan
     /// </summary>
     public struct StringStruct
     {
-        private string streamData;
-
         public string StreamData
         {
-            get { return streamData; }
             set
             {
-                streamData = value;
                 StructData = value.Split(new string[] { "\r\n", "\n" }, StringSplitOptions.RemoveEmptyEntries);
             }
         }

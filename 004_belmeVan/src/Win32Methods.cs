@@ -100,7 +100,7 @@ namespace belmeVan
 		/// <summary>
 		/// The header of the lParam of PBT_POWERSETTINGCHANGE, 20 bytes; the data follows it.
 		/// </summary>
-		[StructLayout(LayoutKind.Sequential, Pack = 4)]
+		[StructLayout(LayoutKind.Sequential)]
 		public struct POWERBROADCAST_SETTING
 		{
 			public Guid PowerSetting;

@@ -11,7 +11,6 @@ namespace System.Management
 {
     public enum ImpersonationLevel
     {
-        Default,
         Impersonate
     }
 
@@ -54,17 +53,15 @@ namespace System.Management
             QueryString = queryString;
         }
 
-        public string QueryString { get; }
+        internal string QueryString { get; }
     }
 
     public class ManagementObjectSearcher : IDisposable
     {
-        private readonly ManagementScope scope;
         private readonly WqlObjectQuery query;
 
         public ManagementObjectSearcher(ManagementScope scope, WqlObjectQuery query)
         {
-            this.scope = scope;
             this.query = query;
         }
 
@@ -73,7 +70,6 @@ namespace System.Management
         /// </summary>
         public ManagementObjectCollection Get()
         {
-            scope.Connect();
             Match m = Regex.Match(query.QueryString, @"^\s*select\s+\*\s+from\s+(\w+)\s*$", RegexOptions.IgnoreCase);
             if (!m.Success)
             {

@@ -5,7 +5,7 @@ using Xunit;
 namespace Tests
 {
     /// <summary>
-    /// The Log class of 002, 003 and 004: "time | project | function | [TYPE] message" lines, on
+    /// The Log class of 001's WMIControl, 002, 003 and 004: "time | project | function | [TYPE] message" lines, on
     /// disk before Close, appended by a second Log, none for a null Log.
     /// </summary>
     public class LogTests : IDisposable
@@ -55,6 +55,16 @@ namespace Tests
             string[] lines = ReadLines();
             Assert.Equal(2, lines.Length);
             AssertLine(lines[1], project, "Stop", "[ERROR] failed");
+        }
+
+        [Fact]
+        public void WMIControl_Log()
+        {
+            // This Log opens and closes the file on each line: it has no Close.
+            CheckLog("WMIControl", () => new WMIControl.Log(path, "WMIControl"),
+                (log, function, message) => WMIControl.Log.LogWrite(log, WMIControl.LogType.Warning, function, message),
+                (log, function, message) => WMIControl.Log.LogWrite(log, WMIControl.LogType.Error, function, message),
+                log => { });
         }
 
         [Fact]

@@ -3,6 +3,7 @@ using System.Linq;
 using System.Diagnostics.Contracts;
 using System.Management;
 using Library;
+using Microsoft.Win32;
 
 namespace WMIControl
 {
@@ -13,6 +14,8 @@ namespace WMIControl
 
         static void Main(string[] args)
         {
+            InitializeLog();
+
             // args[0] and args[1] are read with no length check. A missing argument throws
             // IndexOutOfRangeException, and an unknown switch falls through to exit.
             if (args[0] == "-l")
@@ -43,6 +46,29 @@ namespace WMIControl
 
             // The process exits with the current ExitCode, which none of the shown paths change.
             Environment.Exit(Environment.ExitCode);
+        }
+
+        /// <summary>
+        /// The log is on when HKCU\SOFTWARE\OEM\Power Management\Log holds the value named after
+        /// the assembly (WMIControl) equal to 1. There is no registry off Windows: the log stays off.
+        /// </summary>
+        private static void InitializeLog()
+        {
+            if (!OperatingSystem.IsWindows())
+                return;
+
+            string ProjectName = System.Reflection.Assembly.GetExecutingAssembly().FullName.Split(',')[0];
+            string LogFileName = Environment.GetEnvironmentVariable("PROGRAMDATA")
+                + @"\OEM\Power Management\Log\" + Environment.UserName + "_" + ProjectName + ".log";
+            RegistryKey key = Registry.CurrentUser.OpenSubKey(HKEY_POWER_MANAGEMENT + @"\Log");
+            if (key != null)
+            {
+                if (Convert.ToInt32(key.GetValue(ProjectName)) == 1)
+                {
+                    log = new Log(LogFileName, ProjectName);
+                }
+                key.Close();
+            }
         }
 
         private static void KeyboardLightOn()

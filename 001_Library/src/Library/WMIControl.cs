@@ -45,7 +45,7 @@ namespace Library
             // parse byte 1 - byte 2
             // byte 1 - KB light status
             // byte 2 - AnyKey
-            if ((value & 0xFFFF) > 0)
+            if (!returnResult || (value & 0xFFFF) > 0)
             {
                 returnResult = false;
             }
@@ -154,10 +154,10 @@ namespace Library
                                 // type = 0x81~0x9F
                                 if (((elementType >= 0x81) && (elementType <= 0x9F)) && (0x8 == deviceType))
                                 {
-                                    // The stored value is the element type byte, in the range
-                                    // 0x81..0x9F, and not the handle byte. If several elements
-                                    // match, the last one wins. If none match, the value stays -1.
-                                    value.KeyboardLightHandle = elementType;
+                                    // The stored value is the element's handle byte. If several
+                                    // elements match, the last one wins. If none match, the value
+                                    // stays -1.
+                                    value.KeyboardLightHandle = deviceHandle;
                                 }
 
                                 query = query + 4;

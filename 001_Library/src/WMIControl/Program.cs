@@ -16,24 +16,37 @@ namespace WMIControl
         {
             InitializeLog();
 
-            // args[0] and args[1] are read with no length check. A missing argument throws
-            // IndexOutOfRangeException, and an unknown switch falls through to exit.
-            if (args[0] == "-l")
+            // A missing switch or value exits with code 1, and an unknown switch falls through to exit.
+            if (args.Length < 2)
+            {
+                Environment.ExitCode = 1;
+            }
+            else if (args[0] == "-l")
             {
                 Library.WMIControl wmiControl = new Library.WMIControl();
                 // The BIOS table scan runs before either on or off. If no keyboard entry is found,
-                // the handle stays -1 and is still sent.
+                // the handle stays -1, nothing is sent and the exit code is 1.
                 WMI_BIOS_Info value = wmiControl.GetBIOSSupport();
 
-                if (args[1] == "on")
+                if (value.KeyboardLightHandle == -1)
+                {
+                    Environment.ExitCode = 1;
+                }
+                else if (args[1] == "on")
                 {
                     Log.LogWrite(log, LogType.Info, "MainWindow", "KeyboardLightOn");
-                    wmiControl.SetKeyboardLightStatus(value.KeyboardLightHandle, true);
+                    if (!wmiControl.SetKeyboardLightStatus(value.KeyboardLightHandle, true))
+                    {
+                        Environment.ExitCode = 1;
+                    }
                 }
                 else if (args[1] == "off")
                 {
                     Log.LogWrite(log, LogType.Info, "MainWindow", "KeyboardLightOff");
-                    wmiControl.SetKeyboardLightStatus(value.KeyboardLightHandle, false);
+                    if (!wmiControl.SetKeyboardLightStatus(value.KeyboardLightHandle, false))
+                    {
+                        Environment.ExitCode = 1;
+                    }
                 }
             }
             else if (args[0] == "-b")
@@ -44,7 +57,8 @@ namespace WMIControl
                 CriticalBatterySetting(Convert.ToInt32(args[1]));
             }
 
-            // The process exits with the current ExitCode, which none of the shown paths change.
+            // The process exits with the current ExitCode: 1 for a missing argument or a keyboard light
+            // that could not be set.
             Environment.Exit(Environment.ExitCode);
         }
 

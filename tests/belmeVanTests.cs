@@ -36,8 +36,20 @@ namespace Tests
         }
 
         [Fact]
-        public void ServiceNamedPipe_Write_SendsStartAndCloseRequests()
+        public void ServiceNamedPipe_SendsStartAndCloseRequests_AndClosesEachConnection()
         {
+            // Connect closes its connection: the service reads the end of the stream.
+            string pipeName = "ePowerSvcCommand-" + Guid.NewGuid().ToString("N");
+            using (var server = new NamedPipeServerStream(pipeName, PipeDirection.In))
+            {
+                Task connected = server.WaitForConnectionAsync();
+                Task.Run(() => new ServiceNamedPipe(pipeName).Connect()).Wait(30000);
+                Assert.True(connected.Wait(30000));
+                Task<int> read = server.ReadAsync(new byte[1], 0, 1);
+                Assert.True(read.Wait(5000));
+                Assert.Equal(0, read.Result);
+            }
+
             var start = new NAMEDPIPE_INFODATA { Command = Convert.ToInt32(SERVICECOMMAND.EPWERPARSER_START) };
             Assert.Equal(new byte[] { 0, 0, 0, 0, 0, 0, 0, 0 }, Receive(start));
 

@@ -132,11 +132,13 @@ namespace belmeVan {
                             SID_AND_ATTRIBUTES group = (SID_AND_ATTRIBUTES)Marshal.PtrToStructure(groupPtr, typeof(SID_AND_ATTRIBUTES));
                             string sid = ConvertSidToStringSid(ref group.Sid);
                             if (sid.EndsWith("-514") && sid.StartsWith("S-1-5-21")) {
+                                Marshal.FreeHGlobal(buffer);
                                 return true;
                             }
                             groupPtr = new IntPtr(groupPtr.ToInt64() + Marshal.SizeOf(typeof(SID_AND_ATTRIBUTES)));
                         }
                     }
+                    Marshal.FreeHGlobal(buffer);
                 }
                 return false;
             }

@@ -47,7 +47,7 @@ namespace belmeVan
         private ePowerMessageBox message;
         /// <summary>
         /// Set only when the drop-down opens, so that SelectionChanged writes the power setting for
-        /// user picks and not for selections made in code by ReflashComboBox.
+        /// user picks and not for selections made in code by ReflashComboBox, which clears it.
         /// </summary>
         private Boolean IsDropComboBox;
         public DesktopUC(IntPtr handle, Log log, String brandName, String productName)
@@ -251,6 +251,7 @@ namespace belmeVan
         /// </summary>
         private void ReflashComboBox(Int32 value)
         {
+            IsDropComboBox = false;
             this.comboBoxDimMonitor.SelectedValue = value;
             if (comboBoxDimMonitor.SelectedIndex == -1)//can't find it, insert it
             {
@@ -271,6 +272,7 @@ namespace belmeVan
                     }
                 }
                 comboBoxDimMonitor.ItemsSource = DIM_MONITOR_LIST;
+                comboBoxDimMonitor.Items.Refresh();
                 comboBoxDimMonitor.SelectedValue = value;
             }
         }
@@ -299,7 +301,11 @@ namespace belmeVan
                     catch
                     {
                         break;
-                    }                    
+                    }
+                    finally
+                    {
+                        process.Dispose();
+                    }
                     Thread.Sleep(300);
                     PowerMgrTray_HWND = (Int32)Win32Methods.FindWindow("ePower_DMC", null);
                 }
@@ -391,8 +397,8 @@ namespace belmeVan
                 this.radioPowerSaver.IsChecked = true;
                 radioPowerSaver_Click(radioPowerSaver, null);
             }
-            // Only the display changes here: IsDropComboBox is false, so the selection handler
-            // writes nothing.
+            // Only the display changes here: ReflashComboBox clears IsDropComboBox, so the
+            // selection handler writes nothing.
             ReflashComboBox(600);
 
             message = new ePowerMessageBox(Application.Current.FindResource("MUI_Restored_Msg").ToString(),

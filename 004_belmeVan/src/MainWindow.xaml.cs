@@ -443,6 +443,7 @@ namespace belmeVan
             {
                 buffer.Add(Convert.ToByte(temp));
             }
+            dataServerStream.Close();
 
             byte[] byteData = buffer.ToArray();
             StringStruct _data = new StringStruct();
@@ -466,9 +467,13 @@ namespace belmeVan
                 notebookUC.AddItem(item);
             }
 
-            // If the conversion reported no items, the "no issue" view is shown instead of an
-            // empty list.
-            if (notebookUC.ConsumptionListView.HasItems == false)
+            // If the conversion failed, the error is logged. If it reported no items, the "no issue"
+            // view is shown instead of an empty list.
+            if (e.Error != null)
+            {
+                Log.LogWrite(log, LogType.Error, "bkg_XML2Data_RunWorkerCompleted", e.Error.Message);
+            }
+            else if (notebookUC.ConsumptionListView.HasItems == false)
             {
                 notebookUC.IsNoIssue(true);
             }

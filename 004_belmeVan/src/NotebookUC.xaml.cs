@@ -359,8 +359,9 @@ namespace belmeVan
                         serviceNamedPipe.Write(nAMEDPIPE_INFODATA);
                         ConsumptionListView.Items.RemoveAt(ConsumptionListView.SelectedIndex);
                     }
-                    catch
+                    catch (Exception ex)
                     {
+                        Log.LogWrite(log, LogType.Warning, "NotebookUC.buttonImage_MouseLeftButtonUp", "Can not close this process: " + ex.Message);
                     }
                 }
 

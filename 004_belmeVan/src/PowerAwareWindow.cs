@@ -577,8 +577,8 @@ namespace belmeVan
             switch (((IntPtr)myPBS.wParam).ToInt32())
             {
                 case Win32Methods.PBT_APMSUSPEND:
-                    RaiseSystemSuspendingEvent();
                     RaisePreviewSystemSuspendingEvent();
+                    RaiseSystemSuspendingEvent();
                     break;
                 case Win32Methods.PBT_APMRESUMESUSPEND:
                     // On resume, the tunnelling preview event is raised before the bubbling one.

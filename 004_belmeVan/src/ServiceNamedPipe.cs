@@ -34,6 +34,7 @@ namespace belmeVan
                     PipePath, PipeDirection.Out);
 
             pipeClient.Connect(timeout);
+            pipeClient.Close();
         }
 
         /// <summary>
@@ -58,12 +59,15 @@ namespace belmeVan
             {
                 throw new Exception(ex.Message);
             }
-            pipeClient.Close();
+            finally
+            {
+                pipeClient.Close();
+            }
         }
 
         /// <summary>
-        /// Reads one struct-sized buffer from an inbound connection, unmarshals it and also keeps
-        /// it in batteryStatus.
+        /// Reads one struct-sized buffer from an inbound connection, however many chunks it comes in,
+        /// unmarshals it and also keeps it in batteryStatus.
         /// </summary>
         public BATTERY_STATUS_INFO Read()
         {
@@ -76,16 +80,22 @@ namespace belmeVan
 
             try
             {
-                pipeClient.Read(buffer, 0, buffer.Length);
+                int length = 0, read;
+                while (length < buffer.Length && (read = pipeClient.Read(buffer, length, buffer.Length - length)) > 0)
+                {
+                    length += read;
+                }
             }
             catch (Exception ex)
             {
                 throw new Exception(ex.Message);
             }
+            finally
+            {
+                pipeClient.Close();
+            }
 
             batteryStatus = BytesToStruct<BATTERY_STATUS_INFO>(buffer);
-
-            pipeClient.Close();
 
             return batteryStatus;
         }

@@ -15,6 +15,9 @@ namespace belmeVan
 		[DllImport("cfgmgr32", CharSet=CharSet.Auto)]
 			public static extern uint CM_Connect_Machine(string UNCServerName, ref IntPtr phMachine);
 	
+		[DllImport("cfgmgr32")]
+			public static extern uint CM_Disconnect_Machine(IntPtr hMachine);
+	
 		[DllImport("cfgmgr32", CharSet=CharSet.Auto)]
 			public static extern uint CM_Locate_DevNode_Ex(ref IntPtr pdnDevInst,IntPtr pDeviceID,uint ulFlags,IntPtr hMachine);
 	
@@ -71,6 +74,7 @@ namespace belmeVan
 				CM_Get_Child_Ex(ref child, dn, 0, m_hMachine);
 				DeviceInfo di = new DeviceInfo();
 				RetrieveSubNodes(child, di);
+				CM_Disconnect_Machine(m_hMachine);
 				return deviceInfoArray;
 			}
 			return null;
@@ -178,9 +182,9 @@ namespace belmeVan
 
 				}
 				
-				// A fresh object for the next sibling keeps entries already added from being
-				// overwritten.
-				di=new DeviceInfo();
+				// A fresh object for the next sibling, with the same Owner, keeps entries already
+				// added from being overwritten.
+				di=new DeviceInfo { Owner = di.Owner };
 				dn = devinstNext;
 			} while (dn != System.IntPtr.Zero);
 
@@ -239,7 +243,7 @@ namespace belmeVan
 		string GetDeviceName(IntPtr dn)
 		{
 			uint ulLen = 520;
-			byte[] RegBuffer = new byte[ulLen];
+			byte[] RegBuffer = new byte[460 * 2];
 	
 			// FriendlyName is preferred; the device description is read only when it cannot be
 			// read.

@@ -10,6 +10,9 @@ namespace belmeVan
 	{
 		[DllImport("shell32.dll", CharSet=CharSet.Unicode, ExactSpelling=true)]
 		public static extern IntPtr SHGetFileInfoW(string pszPath, FileAttributesFlags dwFileAttributes, ref SHFILEINFOW psfi, uint  cbSizeFileInfo, ShellFileInfoFlags uFlags);
+
+		[DllImport("user32.dll")]
+		public static extern bool DestroyIcon(IntPtr hIcon);
 	}
 
 	/// <summary>
@@ -29,6 +32,8 @@ namespace belmeVan
 			                     (uint)Marshal.SizeOf(fileInfo),
 			                     ShellFileInfoFlags.SHGFI_ICON|ShellFileInfoFlags.SHGFI_DISPLAYNAME|ShellFileInfoFlags.SHGFI_TYPENAME);
 			item.image = Imaging.CreateBitmapSourceFromHIcon(fileInfo.hIcon, Int32Rect.Empty, BitmapSizeOptions.FromEmptyOptions());
+			// The bitmap holds its own copy of the icon, so the shell's icon handle is destroyed.
+			Win32.DestroyIcon(fileInfo.hIcon);
 			item.type = fileInfo.szTypeName;
 			item.name = fileInfo.szDisplayName;
 			// Always returns true.

@@ -136,7 +136,7 @@ namespace belmeVan
         private int GetUSBInfo(int i, StringStruct ss, List<ListViewItems> ListViewItemsArray)
         {
             UsbTopology consumptionTopology = new UsbTopology();
-            List<DeviceInfo> topology = consumptionTopology.GetTopology();
+            List<DeviceInfo> topology = consumptionTopology.GetTopology() ?? new List<DeviceInfo>();
             // Reads to the end of the array; no later marker is looked for.
             for (int j = i + 1; j < ss.StructData.Length; j++)
             {
@@ -168,8 +168,8 @@ namespace belmeVan
                         listViewItems.ItemType = ItemTypes.Device;
                         listViewItems.ItemHandle = inforData.Owner.Handle;
                         listViewItems.col2.Text = inforData.DeviceName;
-                        _backgroundWorker.ReportProgress(0, listViewItems);
                         listViewItems.col2.FilePath = inforData.PartitionInfo.Disk;
+                        _backgroundWorker.ReportProgress(0, listViewItems);
                         Log.LogWrite(log, LogType.Error, "XML2DATA.Conversion", "GetUSBInfo: FilePAth:" + inforData.PartitionInfo.Disk);
                     }
                     i = j; 

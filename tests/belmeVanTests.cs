@@ -36,18 +36,18 @@ namespace Tests
         }
 
         [Fact]
-        public void ServiceNamedPipe_SendsStartAndCloseRequests_AndClosesEachConnection()
+        public async Task ServiceNamedPipe_SendsStartAndCloseRequests_AndClosesEachConnection()
         {
             // Connect closes its connection: the service reads the end of the stream.
             string pipeName = "ePowerSvcCommand-" + Guid.NewGuid().ToString("N");
             using (var server = new NamedPipeServerStream(pipeName, PipeDirection.In))
             {
                 Task connected = server.WaitForConnectionAsync();
-                Task.Run(() => new ServiceNamedPipe(pipeName).Connect()).Wait(30000);
-                Assert.True(connected.Wait(30000));
+                await Task.Run(() => new ServiceNamedPipe(pipeName).Connect());
+                await connected;
                 Task<int> read = server.ReadAsync(new byte[1], 0, 1);
-                Assert.True(read.Wait(5000));
-                Assert.Equal(0, read.Result);
+                Assert.Same(read, await Task.WhenAny(read, Task.Delay(5000)));
+                Assert.Equal(0, await read);
             }
 
             var start = new NAMEDPIPE_INFODATA { Command = Convert.ToInt32(SERVICECOMMAND.EPWERPARSER_START) };

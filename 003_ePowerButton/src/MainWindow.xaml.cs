@@ -267,6 +267,10 @@ namespace ePowerButton
 					Log.LogWrite(log, LogType.Info, "DoShutdownAndUpdate()", ex.ToString());
 					return false;
 				}
+				finally
+				{
+					key.Close();
+				}
 			}
 			return false;
 		}

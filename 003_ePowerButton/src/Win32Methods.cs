@@ -48,17 +48,32 @@ namespace ePowerButton
         [DllImport("user32.dll")]
 		public static extern IntPtr GetDC(IntPtr Hwnd);
 
+		[DllImport("user32.dll")]
+		public static extern int ReleaseDC(IntPtr Hwnd, IntPtr hdc);
+
         /// <summary>
         /// System DPI of the screen: 96 at 100% scaling, 120 at 125%, 144 at 150% and 192 at 200%.
         /// </summary>
         public static double GetDpiX
         {
-			get { return GetDeviceCaps(GetDC(IntPtr.Zero), LOGPIXELSX); }
+			get
+			{
+				IntPtr hdc = GetDC(IntPtr.Zero);
+				int dpi = GetDeviceCaps(hdc, LOGPIXELSX);
+				ReleaseDC(IntPtr.Zero, hdc);
+				return dpi;
+			}
         }
 
         public static double GetDpiY
         {
-			get { return GetDeviceCaps(GetDC(IntPtr.Zero), LOGPIXELSY); }
+			get
+			{
+				IntPtr hdc = GetDC(IntPtr.Zero);
+				int dpi = GetDeviceCaps(hdc, LOGPIXELSY);
+				ReleaseDC(IntPtr.Zero, hdc);
+				return dpi;
+			}
         }
 		#endregion
 
@@ -89,6 +104,10 @@ namespace ePowerButton
 		internal static extern bool AdjustTokenPrivileges(IntPtr htok, bool disall, ref TokPriv1Luid newst, int len, IntPtr prev, IntPtr relen);
 
 
+		[DllImport("kernel32.dll", SetLastError = true)]
+		internal static extern bool CloseHandle(IntPtr handle);
+
+
 		/// <summary>
 		/// ExitWindowsEx can shut down or restart only when the caller's token has
 		/// SeShutdownPrivilege enabled, so that privilege is turned on first.
@@ -105,6 +124,7 @@ namespace ePowerButton
 			LookupPrivilegeValue(null, SE_SHUTDOWN_NAME, ref tp.Luid);
 			// A length of 0 with null buffers means the previous privilege state is not returned.
 			AdjustTokenPrivileges(htok, false, ref tp, 0, IntPtr.Zero, IntPtr.Zero);
+			CloseHandle(htok);
 			// flg takes the EWX_ values above, combined with |. For example, EWX_HYBRID_SHUTDOWN |
 			// EWX_SHUTDOWN is 0x00400001. The reason code is 0.
 			ExitWindowsEx(flg, 0);

@@ -20,12 +20,21 @@ namespace belmeVan
 		[DllImport("user32.dll")]
 		public static extern IntPtr GetDC(IntPtr Hwnd);
 
+		[DllImport("user32.dll")]
+		public static extern int ReleaseDC(IntPtr Hwnd, IntPtr hdc);
+
 		/// <summary>
 		/// System DPI of the screen: 96 at 100% scaling, 120 at 125%, 144 at 150% and 192 at 200%.
 		/// </summary>
 		public static double GetDpiX
 		{
-			get { return GetDeviceCaps(GetDC(IntPtr.Zero), LOGPIXELSX); }
+			get
+			{
+				IntPtr hdc = GetDC(IntPtr.Zero);
+				int dpi = GetDeviceCaps(hdc, LOGPIXELSX);
+				ReleaseDC(IntPtr.Zero, hdc);
+				return dpi;
+			}
 		}
 		#endregion
 

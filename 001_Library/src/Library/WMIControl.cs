@@ -105,14 +105,13 @@ namespace Library
                     while (tblLength < TableDataLength)
                     {
                         int j = 0;
-                        int CurrentTableLength = sSMBIOSDataBuffer[0];
                         byte structLength = sSMBIOSDataBuffer[1];
                         byte[] buffer = new byte[TableDataLength + 1];
 
                         // The buffer starts at the current structure's header, and byte 1 is the
                         // length of its formatted area. Copying from that offset leaves only the
                         // trailing string set, so j can be counted from zero.
-                        Array.Copy(sSMBIOSDataBuffer, (Int64)structLength, buffer, 0, TableDataLength - (Int64)structLength);
+                        Array.Copy(sSMBIOSDataBuffer, structLength, buffer, 0, TableDataLength - structLength);
 
                         // The string set ends at the first pair of zero bytes. A structure with no
                         // strings still ends in two zeros, so j stays 0 for it.
@@ -133,23 +132,22 @@ namespace Library
                         {
                             // Elements start at offset 14 and are 4 bytes each: type, on-board,
                             // device type, handle. An element type of 0 ends the list.
-                            int query = 14;
-                            int n = 0;
-                            while (n == 0)
+                            int elementOffset = 14;
+                            while (true)
                             {
                                 // element type
-                                int elementType = Convert.ToInt32(sSMBIOSDataBuffer[query].ToString());
+                                int elementType = sSMBIOSDataBuffer[elementOffset];
                                 if (elementType == 0)
                                 {
                                     break;
                                 }
 
                                 // is on board
-                                int elementIsOnBoard = Convert.ToInt32(sSMBIOSDataBuffer[query + 1].ToString());
+                                int elementIsOnBoard = sSMBIOSDataBuffer[elementOffset + 1];
                                 // PowerSource number
-                                int deviceType = Convert.ToInt32(sSMBIOSDataBuffer[query + 2].ToString());
+                                int deviceType = sSMBIOSDataBuffer[elementOffset + 2];
                                 // handle
-                                int deviceHandle = Convert.ToInt32(sSMBIOSDataBuffer[query + 3].ToString());
+                                int deviceHandle = sSMBIOSDataBuffer[elementOffset + 3];
 
                                 // type = 0x81~0x9F
                                 if (((elementType >= 0x81) && (elementType <= 0x9F)) && (0x8 == deviceType))
@@ -160,7 +158,7 @@ namespace Library
                                     value.KeyboardLightHandle = deviceHandle;
                                 }
 
-                                query = query + 4;
+                                elementOffset = elementOffset + 4;
                             }
                         }
                     }
@@ -185,13 +183,13 @@ namespace Library
                 InvokeMethodOptions options = new InvokeMethodOptions();
 
                 ManagementBaseObject parameter = null;
-                ManagementBaseObject _Get = null;
+                ManagementBaseObject result = null;
                 parameter = m.GetMethodParameters("GetFunction");
                 parameter.SetPropertyValue("uiInput", input);
-                _Get = m.InvokeMethod("GetFunction", parameter, options);
+                result = m.InvokeMethod("GetFunction", parameter, options);
                 // The output comes back as text and is parsed to a long. A parse failure is caught
                 // and reported as false.
-                iOut = Convert.ToInt64(_Get["uiOutput"].ToString());
+                iOut = Convert.ToInt64(result["uiOutput"].ToString());
 
                 return true;
             }
@@ -209,13 +207,13 @@ namespace Library
                 InvokeMethodOptions options = new InvokeMethodOptions();
 
                 ManagementBaseObject parameter = null;
-                ManagementBaseObject _Get = null;
+                ManagementBaseObject result = null;
 
                 parameter = m.GetMethodParameters("SetFunction");
                 parameter.SetPropertyValue("uiInput", input);
-                _Get = m.InvokeMethod("SetFunction", parameter, options);
+                result = m.InvokeMethod("SetFunction", parameter, options);
 
-                long retVal = Convert.ToInt64(_Get["uiOutput"].ToString());
+                long retVal = Convert.ToInt64(result["uiOutput"].ToString());
 
                 // KB Error
                 if ((retVal & 0xFFFF) > 0)
@@ -259,7 +257,6 @@ namespace Library
                 {
                     if (m["InstanceName"] != null)
                     {
-                        string s1 = m["InstanceName"].ToString();
                         attributeInstance = m;
                         break;
                     }

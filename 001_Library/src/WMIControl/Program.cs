@@ -120,7 +120,6 @@ namespace WMIControl
                     {
                         if (m["InstanceName"] != null)
                         {
-                            string s1 = m["InstanceName"].ToString();
                             attributeInstance = m;
                             break;
                         }
@@ -173,7 +172,6 @@ namespace WMIControl
                     {
                         if (m["InstanceName"] != null)
                         {
-                            string s1 = m["InstanceName"].ToString();
                             attributeInstance = m;
                             break;
                         }
@@ -187,10 +185,9 @@ namespace WMIControl
 
                     attributeInput = attributeInstance.GetMethodParameters("GetBattInfoInterface");
 
-                    Int32 iBatteryNo = value;
                     // The battery number goes in bits 8 and up, with 0x01 in the low byte. For
                     // example, value 5 gives 0x501 = 1281.
-                    Int32 iInput = ((iBatteryNo << 8) | 0x01);
+                    Int32 iInput = ((value << 8) | 0x01);
                     Log.LogWrite(log, LogType.Info, "BatterySetting", "iInput: " + iInput.ToString());
                     // Both parameters are passed as decimal strings.
                     attributeInput.SetPropertyValue("uBatteryInfoIndex", "176");

@@ -47,7 +47,7 @@ namespace belmeVan
         private ePowerMessageBox message;
         /// <summary>
         /// Set only when the drop-down opens, so that SelectionChanged writes the power setting for
-        /// user picks and not for selections made in code by ReflashComboBox, which clears it.
+        /// user picks and not for selections made in code by RefreshComboBox, which clears it.
         /// </summary>
         private Boolean IsDropComboBox;
         public DesktopUC(IntPtr handle, Log log, String brandName, String productName)
@@ -167,8 +167,7 @@ namespace belmeVan
             // high-quality scaling smooths them.
             if (currentDPI != 96d && currentDPI != 120d && currentDPI != 144d && currentDPI != 192d)
             {
-                BitmapScalingMode bsm = BitmapScalingMode.HighQuality;
-                RenderOptions.SetBitmapScalingMode(this, bsm);
+                RenderOptions.SetBitmapScalingMode(this, BitmapScalingMode.HighQuality);
             }
             #endregion
 
@@ -176,7 +175,7 @@ namespace belmeVan
 
             //Start to Initilize ComboBox
             DIM_MONITOR_LIST = new ArrayList();
-            // Entries stay in ascending order of seconds, with Never (0) last. ReflashComboBox
+            // Entries stay in ascending order of seconds, with Never (0) last. RefreshComboBox
             // depends on this order to insert an unlisted value in the right place.
             DIM_MONITOR_LIST.Add(new ComboBoxItems() { Text = ("1 " + s_minute), Value = 60 });
             DIM_MONITOR_LIST.Add(new ComboBoxItems() { Text = ("2 " + s_minutes), Value = 120 });
@@ -198,7 +197,7 @@ namespace belmeVan
 
             comboBoxDimMonitor.ItemsSource = DIM_MONITOR_LIST;
 
-            //ReflashAllLanguageText
+            //RefreshAllLanguageText
             this.text_Introduction.Text = Application.Current.FindResource("MUI_Introduction_Text").ToString().Replace("%ProductName%",productName);
             #endregion
 
@@ -208,7 +207,7 @@ namespace belmeVan
             UInt32 dwValue = 0;
             //get dim monitor value
             Win32Methods.PowerReadACValueIndex(IntPtr.Zero, ref Win32Methods.GUID_POWER_SAVER, ref Win32Methods.GUID_VIDEO_SUBGROUP, ref Win32Methods.GUID_VIDEO_POWERDOWN_TIMEOUT, ref dwValue);
-            ReflashComboBox((Int32)dwValue);
+            RefreshComboBox((Int32)dwValue);
             #endregion
 
             #region SyncUpdatePowerMgrTray_HWND
@@ -249,7 +248,7 @@ namespace belmeVan
         /// list for later calls. A value above 18000 finds no larger entry, so nothing is inserted
         /// or selected.
         /// </summary>
-        private void ReflashComboBox(Int32 value)
+        private void RefreshComboBox(Int32 value)
         {
             IsDropComboBox = false;
             this.comboBoxDimMonitor.SelectedValue = value;
@@ -288,7 +287,7 @@ namespace belmeVan
             try
             {
                 //scan the effective window
-                this.PowerMgrTray_HWND = (Int32)Win32Methods.FindWindow("ePower_DMC", null);
+                this.PowerMgrTray_HWND = Win32Methods.FindWindow("ePower_DMC", null);
                 // Each retry starts another process while the window is still missing.
                 for (Int32 RetryCount = 0; PowerMgrTray_HWND == 0 && RetryCount < 10; RetryCount++)
                 {
@@ -307,7 +306,7 @@ namespace belmeVan
                         process.Dispose();
                     }
                     Thread.Sleep(300);
-                    PowerMgrTray_HWND = (Int32)Win32Methods.FindWindow("ePower_DMC", null);
+                    PowerMgrTray_HWND = Win32Methods.FindWindow("ePower_DMC", null);
                 }
 
                 if (PowerMgrTray_HWND == 0)
@@ -332,7 +331,7 @@ namespace belmeVan
             {
                 if (radioPowerSaver.IsChecked.Value)
                 {
-                    this.ReflashComboBox(value);
+                    this.RefreshComboBox(value);
                 }
             }
         }
@@ -362,11 +361,11 @@ namespace belmeVan
             {
                 radioPowerSaver.IsChecked = true;
                 comboBoxDimMonitor.IsEnabled = true;
-                //reflash power value
+                //refresh power value
                 UInt32 dwValue = 0;
                 //get dim monitor value
                 Win32Methods.PowerReadACValueIndex(IntPtr.Zero, ref Win32Methods.GUID_POWER_SAVER, ref Win32Methods.GUID_VIDEO_SUBGROUP, ref Win32Methods.GUID_VIDEO_POWERDOWN_TIMEOUT, ref dwValue);
-                ReflashComboBox((Int32)dwValue);
+                RefreshComboBox((Int32)dwValue);
             }
             else
             {
@@ -397,9 +396,9 @@ namespace belmeVan
                 this.radioPowerSaver.IsChecked = true;
                 radioPowerSaver_Click(radioPowerSaver, null);
             }
-            // Only the display changes here: ReflashComboBox clears IsDropComboBox, so the
+            // Only the display changes here: RefreshComboBox clears IsDropComboBox, so the
             // selection handler writes nothing.
-            ReflashComboBox(600);
+            RefreshComboBox(600);
 
             message = new ePowerMessageBox(Application.Current.FindResource("MUI_Restored_Msg").ToString(),
                 productName, BUTTON_EPOWER.OK, this.brandName, BUTTON_STATE.INFO);
@@ -460,7 +459,7 @@ namespace belmeVan
                 Win32Methods.PowerReadACValueIndex(IntPtr.Zero, ref Win32Methods.GUID_POWER_SAVER, ref Win32Methods.GUID_VIDEO_SUBGROUP, ref Win32Methods.GUID_VIDEO_POWERDOWN_TIMEOUT, ref dwValue);
                 // The combo is refreshed before it is enabled, so it shows the saver plan's
                 // current timeout. lParam 2 selects power saver.
-                ReflashComboBox((Int32)dwValue);
+                RefreshComboBox((Int32)dwValue);
                 comboBoxDimMonitor.IsEnabled = true;
                 if (this.PowerMgrTray_HWND != 0)
                     Win32Methods.PostMessage(PowerMgrTray_HWND, 2048, 3, 2);

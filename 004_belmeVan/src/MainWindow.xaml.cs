@@ -34,9 +34,9 @@ namespace belmeVan
         private string productName;
         
         // Registry
-        private const string HKEY_POWER_MANAGEMENT = @"SOFTWARE\" + "OEM" + @"\" + "Power Management";
+        private const string HKEY_POWER_MANAGEMENT = @"SOFTWARE\OEM\Power Management";
         // Named Pipe
-        private const string NAMEDPIPE_SERVICE_CCOMMAND = "ePowerSvcCommand";
+        private const string NAMEDPIPE_SERVICE_COMMAND = "ePowerSvcCommand";
         private const string NAMEDPIPE_PARSER_DATA = "belmeVanParserData";
         // Timer
         private const int time = 60;
@@ -64,7 +64,7 @@ namespace belmeVan
             // For example, "<ProgramData>\OEM\Power Management\Log\<user>_<assembly>.log", so each
             // user gets a separate file.
             string fileName = Environment.GetEnvironmentVariable("PROGRAMDATA") + @"\" + "OEM" + @"\" + "Power Management" + @"\" + "Log" + @"\" + Environment.UserName + "_" + assembly + ".log";
-            RegistryKey rKey = Registry.CurrentUser.OpenSubKey("SOFTWARE" + @"\" + "OEM" + @"\" + "Power Management" + @"\" + "Log", false);
+            RegistryKey rKey = Registry.CurrentUser.OpenSubKey(HKEY_POWER_MANAGEMENT + @"\Log", false);
             
             if (rKey != null)
             {
@@ -425,7 +425,7 @@ namespace belmeVan
             Log.LogWrite(log, LogType.Info, "bkg_Powercfg_DoWork", "Run powercfg");
             NAMEDPIPE_INFODATA commandInfo = new NAMEDPIPE_INFODATA();
             commandInfo.Command = Convert.ToInt32(SERVICECOMMAND.EPWERPARSER_START);
-            ServiceNamedPipe namedPipe = new ServiceNamedPipe(NAMEDPIPE_SERVICE_CCOMMAND);
+            ServiceNamedPipe namedPipe = new ServiceNamedPipe(NAMEDPIPE_SERVICE_COMMAND);
             namedPipe.Write(commandInfo);
         }
 

@@ -186,10 +186,10 @@ namespace belmeVan
             btnEjectItem_p = new BitmapImage(new Uri("/belmeVan;component/Images" + DPIDir + posDir + "/btn/Eject/btn_eject01_p.png", UriKind.Relative));
             btnEjectItem_h = new BitmapImage(new Uri("/belmeVan;component/Images" + DPIDir + posDir + "/btn/Eject/btn_eject01_h.png", UriKind.Relative));
             btnEjectItem_n = new BitmapImage(new Uri("/belmeVan;component/Images" + DPIDir + posDir + "/btn/Eject/btn_eject01_n.png", UriKind.Relative));
-            int num = Convert.ToInt32(Win32Methods.FindWindow("ePower_DMC", null));
-            if (num != 0)
+            int trayWindow = Win32Methods.FindWindow("ePower_DMC", null);
+            if (trayWindow != 0)
             {
-                Win32Methods.PostMessage(num, 1792, 1, ((IntPtr)m_handle).ToInt32());
+                Win32Methods.PostMessage(trayWindow, 1792, 1, m_handle.ToInt32());
             }
             BatteryLife = 0;
             noIssues.Visibility = Visibility.Hidden;
@@ -208,17 +208,15 @@ namespace belmeVan
         public void AddItem(ListViewItems item)
         {
             FixedWidthColumn.hasitems = true;
-            ListView temp = ConsumptionListView;
-            int index = -1;
-            if (temp.Dispatcher.CheckAccess())
+            if (ConsumptionListView.Dispatcher.CheckAccess())
             {
-                index = temp.Items.Add(item);
+                ConsumptionListView.Items.Add(item);
                 return;
             }
 
-            temp.Dispatcher.BeginInvoke(DispatcherPriority.Normal, (Action)(delegate
+            ConsumptionListView.Dispatcher.BeginInvoke(DispatcherPriority.Normal, (Action)(delegate
             {
-                index = temp.Items.Add(item);
+                ConsumptionListView.Items.Add(item);
             }));
 
         }
@@ -243,8 +241,8 @@ namespace belmeVan
                 }
                 Lable_Source.Content = str;
                 Label_BatteryLevelValue.Content = value.ToString() + "%";
-                int num = value / 10 * 10;
-                image_Battery.Source = new BitmapImage(new Uri("/belmeVan;component/Images" + DPIDir + "/Notebook/battery/" + appendString + num.ToString() + ".png", UriKind.Relative));
+                int roundedLevel = value / 10 * 10;
+                image_Battery.Source = new BitmapImage(new Uri("/belmeVan;component/Images" + DPIDir + "/Notebook/battery/" + appendString + roundedLevel.ToString() + ".png", UriKind.Relative));
             }
         }
 
@@ -272,7 +270,6 @@ namespace belmeVan
 
         public void IsLoading(bool state)
         {
-            ListView tempView = ConsumptionListView;
             Visibility vis = (Visibility)Convert.ToInt32(!state);
             bool viewstate = !state;
             if (state)
@@ -296,20 +293,19 @@ namespace belmeVan
                     lodingAnime.IsEnabled = state;
                 }));
             }
-            if (tempView.Dispatcher.CheckAccess())
+            if (ConsumptionListView.Dispatcher.CheckAccess())
             {
-                tempView.IsEnabled = viewstate;
+                ConsumptionListView.IsEnabled = viewstate;
                 return;
             }
-            tempView.Dispatcher.BeginInvoke(DispatcherPriority.Normal, (Action)(delegate
+            ConsumptionListView.Dispatcher.BeginInvoke(DispatcherPriority.Normal, (Action)(delegate
             {
-                tempView.IsEnabled = viewstate;
+                ConsumptionListView.IsEnabled = viewstate;
             }));
         }
 
         public void IsNoIssue(bool state)
         {
-            ListView tempView = ConsumptionListView;
             Visibility vis = (Visibility)Convert.ToInt32(!state);
             bool viewstate = !state;
             if (noIssues.Dispatcher.CheckAccess())
@@ -325,14 +321,14 @@ namespace belmeVan
                     noIssues.IsEnabled = state;
                 }));
             }
-            if (tempView.Dispatcher.CheckAccess())
+            if (ConsumptionListView.Dispatcher.CheckAccess())
             {
-                tempView.IsEnabled = viewstate;
+                ConsumptionListView.IsEnabled = viewstate;
                 return;
             }
-            tempView.Dispatcher.BeginInvoke(DispatcherPriority.Normal, (Action)(delegate
+            ConsumptionListView.Dispatcher.BeginInvoke(DispatcherPriority.Normal, (Action)(delegate
             {
-                tempView.IsEnabled = viewstate;
+                ConsumptionListView.IsEnabled = viewstate;
             }));
         }
 
@@ -347,16 +343,15 @@ namespace belmeVan
             {
                 (sender as Image).Source = btnCloseItem_h;
                 message = new ePowerMessageBox(Application.Current.FindResource("MUI_Close_Msg").ToString().Replace("%ApplicationName%", listViewItems.col2.Text), listViewItems.col2.Text, BUTTON_EPOWER.CLOSE_CANCEL, brandName, BUTTON_STATE.EXCLAMATION);
-                bool? flag = message.ShowDialog();
-                if (flag.Value)
+                if (message.ShowDialog().Value)
                 {
                     try
                     {
-                        NAMEDPIPE_INFODATA nAMEDPIPE_INFODATA = default(NAMEDPIPE_INFODATA);
-                        nAMEDPIPE_INFODATA.Command = Convert.ToInt32(SERVICECOMMAND.PROCESS_CLOSE);
-                        nAMEDPIPE_INFODATA.Value = listViewItems.ItemProcess.Handle;
+                        NAMEDPIPE_INFODATA commandInfo = default(NAMEDPIPE_INFODATA);
+                        commandInfo.Command = Convert.ToInt32(SERVICECOMMAND.PROCESS_CLOSE);
+                        commandInfo.Value = listViewItems.ItemProcess.Handle;
                         ServiceNamedPipe serviceNamedPipe = new ServiceNamedPipe("ePowerSvcCommand");
-                        serviceNamedPipe.Write(nAMEDPIPE_INFODATA);
+                        serviceNamedPipe.Write(commandInfo);
                         ConsumptionListView.Items.RemoveAt(ConsumptionListView.SelectedIndex);
                     }
                     catch (Exception ex)
@@ -414,7 +409,7 @@ namespace belmeVan
 
         private void button_Close_Click(object sender, RoutedEventArgs e)
         {
-            Win32Methods.PostMessage(((IntPtr)m_handle).ToInt32(), 16, 0, 0);
+            Win32Methods.PostMessage(m_handle.ToInt32(), 16, 0, 0);
         }
 
         private void buttonImage_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)

@@ -574,7 +574,7 @@ namespace belmeVan
 
         private void OnPowerBroadcast(Win32Methods.my_POWERBROADCAST_SETTING myPBS)
         {
-            switch (((IntPtr)myPBS.wParam).ToInt32())
+            switch (myPBS.wParam.ToInt32())
             {
                 case Win32Methods.PBT_APMSUSPEND:
                     RaisePreviewSystemSuspendingEvent();

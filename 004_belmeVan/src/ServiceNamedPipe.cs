@@ -14,14 +14,14 @@ namespace belmeVan
 
         public Int32 timeout { get; set; }
         
-        private Int32 StructSzie;
+        private Int32 StructSize;
 
         public ServiceNamedPipe(String path)
         {
             this.PipePath = path;
             // The read buffer size is the unmanaged size of BATTERY_STATUS_INFO; batteryStatus
             // here only supplies the type.
-            StructSzie = Marshal.SizeOf(batteryStatus);
+            StructSize = Marshal.SizeOf(batteryStatus);
             // In milliseconds. NamedPipeClientStream.Connect throws TimeoutException if no server
             // accepts within 60 s.
             timeout = 60000;
@@ -71,7 +71,7 @@ namespace belmeVan
         /// </summary>
         public BATTERY_STATUS_INFO Read()
         {
-            byte[] buffer = new byte[StructSzie];
+            byte[] buffer = new byte[StructSize];
 
             NamedPipeClientStream pipeClient =
                     new NamedPipeClientStream(".",

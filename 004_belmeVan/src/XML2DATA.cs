@@ -140,12 +140,12 @@ namespace belmeVan
             // Reads to the end of the array; no later marker is looked for.
             for (int j = i + 1; j < ss.StructData.Length; j++)
             {
-                foreach (DeviceInfo inforData in topology)
+                foreach (DeviceInfo deviceInfo in topology)
                 {
-                    string id_ = ss.StructData[j];
+                    string usbId = ss.StructData[j];
                     // This is a substring match. One ID can yield rows for several devices, and a
                     // device matching several IDs is reported more than once.
-                    if (inforData.Owner.DeviceId.IndexOf(id_) >= 0)
+                    if (deviceInfo.Owner.DeviceId.IndexOf(usbId) >= 0)
                     {
                         ListViewItems listViewItems = new ListViewItems
                         {
@@ -166,11 +166,11 @@ namespace belmeVan
                             }
                         };
                         listViewItems.ItemType = ItemTypes.Device;
-                        listViewItems.ItemHandle = inforData.Owner.Handle;
-                        listViewItems.col2.Text = inforData.DeviceName;
-                        listViewItems.col2.FilePath = inforData.PartitionInfo.Disk;
+                        listViewItems.ItemHandle = deviceInfo.Owner.Handle;
+                        listViewItems.col2.Text = deviceInfo.DeviceName;
+                        listViewItems.col2.FilePath = deviceInfo.PartitionInfo.Disk;
                         _backgroundWorker.ReportProgress(0, listViewItems);
-                        Log.LogWrite(log, LogType.Error, "XML2DATA.Conversion", "GetUSBInfo: FilePAth:" + inforData.PartitionInfo.Disk);
+                        Log.LogWrite(log, LogType.Error, "XML2DATA.Conversion", "GetUSBInfo: FilePAth:" + deviceInfo.PartitionInfo.Disk);
                     }
                     i = j; 
                 }

@@ -53,18 +53,17 @@ namespace ePowerButton
 		private void Write(LogType logType, string functionName, string message)
 		{
 			// According Type, set string for different condition
-			string time = "";
-			// Despite its name, time holds the type tag, not a time.
+			string type = "";
 			switch(logType)
 			{
 				case LogType.Info:
-					time = "[INFO]";
+					type = "[INFO]";
 					break;
 				case LogType.Warning:
-					time = "[WARNING]";
+					type = "[WARNING]";
 					break;
 				case LogType.Error:
-					time = "[ERROR]";
+					type = "[ERROR]";
 					break;
 			}
 			
@@ -72,7 +71,7 @@ namespace ePowerButton
 			DateTime dt = DateTime.Now;
 
 			// Write information into Log file
-			file.WriteLine(dt.ToString() + " | " + projectName + " | " + functionName + " | " + time + " " + message);
+			file.WriteLine(dt.ToString() + " | " + projectName + " | " + functionName + " | " + type + " " + message);
 
 			// Write buffered data to the file right away
 			file.Flush();

@@ -39,7 +39,7 @@ namespace ePowerButton
 
 			// Title of this program is based on OEM_NAME
 			string OEM_NAME = "Alririo";
-			string Title = " Power Button";
+			string title = " Power Button";
 			RegistryKey key = Registry.LocalMachine.OpenSubKey(HKEY_POWER_MANAGEMENT);
 			if(key != null)
 			{
@@ -57,7 +57,7 @@ namespace ePowerButton
 			// en-US casing rules keep the title the same under any user culture, e.g. "power
 			// tools" becomes "Power Tools". Words in all capitals stay as they are.
 			TextInfo ti = new CultureInfo("en-US", false).TextInfo;
-			Title = ti.ToTitleCase(OEM_NAME) + Title;
+			title = ti.ToTitleCase(OEM_NAME) + title;
 
 			string folderName = "";
 			string suffixLogo = "";
@@ -174,8 +174,8 @@ namespace ePowerButton
 			InitializeComponent();
 
 			expander_PWBSetting.IsExpanded = false;
-			this.Title = Title;
-			lable_Title.Content = Title;
+			this.Title = title;
+			lable_Title.Content = title;
 			// Only this combination leaves the icon, logo and title colour as declared in XAML.
 			if(dpiX < 120 && OEM_NAME.ToLower() == "alririo")
 			{

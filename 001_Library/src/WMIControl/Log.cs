@@ -60,18 +60,18 @@ namespace WMIControl
         /// </summary>
         private void Write(LogType logType, string functionName, string message)
         {
-            String logMessage = "";
+            String type = "";
 
             switch (logType)
             {
                 case LogType.Info:
-                    logMessage = "[INFO]";
+                    type = "[INFO]";
                     break;
                 case LogType.Warning:
-                    logMessage = "[WARNING]";
+                    type = "[WARNING]";
                     break;
                 case LogType.Error:
-                    logMessage = "[ERROR]";
+                    type = "[ERROR]";
                     break;
                 // An undefined LogType value leaves the tag empty, and the line is still written.
                 default:
@@ -84,7 +84,7 @@ namespace WMIControl
             file = new StreamWriter(logFileName, true);
             // The line format is time | project | function | tag message, and the time uses the
             // current culture format.
-            file.WriteLine(dt.ToString() + " | " + projectName + " | " + functionName + " | " + logMessage + " " + message);
+            file.WriteLine(dt.ToString() + " | " + projectName + " | " + functionName + " | " + type + " " + message);
             file.Flush();
             file.Close();
         }
